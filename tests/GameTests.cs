@@ -135,9 +135,10 @@ public class GameTests
         Run("mouse 200 300", "down", "wait 0.05", "up", "wait 0.05", "down", "wait 0.02", "up");
         Assert.Equal(1, Said("sound Shot "));
         Assert.Equal(1, Said("sound CooldownShot "));
-        Run("down", "wait 0.02", "up", "click Pause", "click Resume", "wait 0.5", "click Pause", "click Resume");
+        Run("click Pause", "click Resume", "wait 0.5", "click Pause", "click Resume");
         Assert.Equal(1, Said("sound Shot "));
-        Assert.Equal(2, Said("sound CooldownShot "));
+        Assert.Equal(1, Said("sound CooldownShot "));
+        Assert.Equal(0, Count("Bullet"));
     }
 
     [Fact]
