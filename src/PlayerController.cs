@@ -450,9 +450,9 @@ public class PlayerController : MonoBehaviour
             }
             else
             {
-                // Progress is incremented from the stored value rather than derived from the scene
-                // number, so replaying an already completed level still raises it.
-                PlayerPrefs.SetInt("LastLevelCompleted", PlayerPrefs.GetInt("LastLevelCompleted", 1) + 1);
+                // Progress is derived from the scene number, so replaying an already completed
+                // level doesn't raise it.
+                PlayerPrefs.SetInt("LastLevelCompleted", int.Parse(active_scene.Substring(5)) + 1);
 
                 IEnumerator InnerStar()
                 {

@@ -184,14 +184,17 @@ public class GameTests
     }
 
     [Theory]
-    [InlineData(4, 5, "Level5")]
-    [InlineData(12, 1, "Menu")]
-    public void StarSavesProgressAndLoadsTheNextLevel(int level, int progress, string next)
+    [InlineData(4, 5, "Level5", false)]
+    [InlineData(12, 1, "Menu", false)]
+    [InlineData(4, 5, "Level5", true)]
+    public void StarSavesProgressAndLoadsTheNextLevel(int level, int progress, string next, bool replayed)
     {
         Level(level);
         PlayerPrefs.SetInt("LastLevelCompleted", level);
+        // Restarting in the second before the next level loads replays a completed level.
+        if (replayed) Run("mouse 600 300", "down", "wait 0.5", "up", "wait 1", "click Pause", "click Restart", "wait 0.6");
         Run("mouse 600 300", "down", "wait 0.5", "up", "wait 1.5");
-        Assert.Equal(1, Said("sound StarCollect "));
+        Assert.Equal(replayed ? 2 : 1, Said("sound StarCollect "));
         Assert.Null(Find("Star"));
         Assert.Equal(progress, PlayerPrefs.GetInt("LastLevelCompleted", 0));
         Assert.Equal(level, int.Parse(Scene.Substring(5)));
