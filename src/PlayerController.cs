@@ -155,10 +155,8 @@ public class PlayerController : MonoBehaviour
 
             if (pos != previous_frame_mouse_pos)
             {
-                // Quaternion.z is compared with an angle in degrees, so this is true for almost
-                // any angle at or above zero; it only decides which way the death and completion
-                // spins turn.
-                dead_clockwise = angle >= transform.rotation.z;
+                // It only decides which way the death and completion spins turn.
+                dead_clockwise = Mathf.DeltaAngle(transform.eulerAngles.z, angle) >= 0;
             }
 
             // Aiming is frozen while the main panel is hidden, which is while the game is paused.
@@ -430,9 +428,7 @@ public class PlayerController : MonoBehaviour
         {
             Instantiate(StarCollectSound).GetComponent<AudioSource>().volume *= sound_volume;
             timeCompleted = time;
-            // Quaternion.z is stored here, not an Euler angle, so the spin below starts from a
-            // value between -1 and 1 degrees.
-            angleCompleted = transform.rotation.z;
+            angleCompleted = transform.eulerAngles.z;
             ShakeMaterial.SetFloat("_Switch", 0f);
             is_completed = true;
             rb.velocity = Vector2.zero;

@@ -56,6 +56,8 @@ namespace UnityEngine
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Max(float a, float b) => Math.Max(a, b);
+        /// <summary>The signed turn from current to target, at least -180 and under 180 degrees.</summary>
+        public static float DeltaAngle(float current, float target) => ((target - current) % 360 + 540) % 360 - 180;
         public static float Abs(float f) => Math.Abs(f);
         /// <summary>1 for zero too, as Unity's.</summary>
         public static float Sign(float f) => f >= 0 ? 1 : -1;
