@@ -302,7 +302,7 @@ public class PlayerController : MonoBehaviour
         LoadSceneWithFadeOut(SceneManager.GetActiveScene().name);
     }
 
-    IEnumerator GoToNextLevel()
+    IEnumerator GoToMenu()
     {
         yield return new WaitForSeconds(1);
 
@@ -442,7 +442,7 @@ public class PlayerController : MonoBehaviour
             if (active_scene == "Level12")
             {
                 PlayerPrefs.SetInt("LastLevelCompleted", 1);
-                StartCoroutine(GoToNextLevel());
+                StartCoroutine(GoToMenu());
             }
             else
             {
@@ -450,7 +450,7 @@ public class PlayerController : MonoBehaviour
                 // level doesn't raise it.
                 PlayerPrefs.SetInt("LastLevelCompleted", int.Parse(active_scene.Substring(5)) + 1);
 
-                IEnumerator InnerStar()
+                IEnumerator GoToNextLevel()
                 {
                     yield return new WaitForSeconds(1);
 
@@ -463,7 +463,7 @@ public class PlayerController : MonoBehaviour
                     LoadSceneWithFadeOut(scene_name_to_change);
                 }
 
-                StartCoroutine(InnerStar());
+                StartCoroutine(GoToNextLevel());
             }
         }
     }
