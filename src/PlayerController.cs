@@ -9,10 +9,10 @@ public class PlayerController : MonoBehaviour
     [SerializeField] private Slider CooldownSlider;
     [SerializeField] private WeaponType weaponType;
 
-    [RangeAttribute(0, 100)]
+    [Range(0, 100)]
     [SerializeField] private int SHOOT_POWER = 1;
 
-    [RangeAttribute(0, 10)]
+    [Range(0, 10)]
     [SerializeField] private float RELOAD_COOLDOWN = 0.2f;
 
     private float cooldown;
